@@ -1,0 +1,123 @@
+using Rendanix.DataAccess;
+using Rendanix.Model;
+using Rendanix.UserCenter.DataEntity;
+using Rendanix.UserCenter.Request;
+using Rendanix.UserCenter.Response;
+using Organization = Rendanix.UserCenter.DataEntity.Organization;
+using Position = Rendanix.UserCenter.DataEntity.Position;
+
+namespace Rendanix.UserCenter.Service;
+
+public partial class UserService
+{
+    /// <summary>
+    /// 获取用户分页列表.
+    /// </summary>
+    /// <param name="request"><see cref="PageUserRequest"/>.</param>
+    /// <param name="cancellationToken"><see cref="CancellationToken"/>.</param>
+    /// <returns>分页列表.</returns>
+    [DisplayName("获取用户分页列表")]
+    public virtual async Task<IPagedList<UserResponse>> GetPageAsync([FromQuery] PageUserRequest request, CancellationToken cancellationToken = default)
+    {
+        var userOrgIdList = new List<long>();
+        var orgList = new List<long>();
+        if (request?.OrgId > 0)
+        {
+            var org = await _organizationService.GetCacheOrganizationByIdAsync(request.OrgId, cancellationToken);
+            if (org?.Id > 0)
+            {
+                var orgs = await _organizationService.GetCacheChildOrgIdListByPidAsync(org.Pid, cancellationToken);
+                if (orgs.Count > 0)
+                {
+                    var list = orgs.First(u => u.Id == request.OrgId);
+                    userOrgIdList.Add(request.OrgId);
+                    if (list.Pid.ToString() != org.OrgTreePath)
+                    {
+                        var childList = orgs.Where(x => x.OrgTreePath.StartsWith(org.OrgTreePath));
+                        userOrgIdList.AddRange(childList.Select(u => u.Id));
+                    }
+                }
+            }
+            if (userOrgIdList.Count == 0)
+            {
+                return new PagedList<UserResponse>();
+            }
+            request.OrgId = 0;
+        }
+        return await _repository.AsQueryable()
+                                .LeftJoin<Organization>((u, o) => u.OrgId == o.Id)
+                                .LeftJoin<Position>((u, o, p) => u.PositionId == p.Id)
+                                .LeftJoin<Organization>((u, o, p, eo) => u.OrgId == eo.Id)
+                                .WhereIF(request != null && request.OrgIds.HasVal(), u => request.OrgIds.Contains(u.OrgId))
+                                .WhereIF(request != null && request.PositionIds.HasVal(), u => request.PositionIds.Contains(u.PositionId))
+                                .WhereIF(request != null && request.Filter.HasVal(), u => u.RealName.Contains(request.Filter) || u.Phone.Contains(request.Filter))
+                                .WhereIF(request != null && request.Phone.HasVal(), u => u.Phone.Contains(request.Phone))
+                                .WhereIF(request != null && request.AccountType.HasVal(), u => u.AccountType.Equals(request.AccountType))
+                                .WhereIF(request != null && request.Status.HasVal(), u => u.Status.Equals(request.Status))
+                                .WhereIF(userOrgIdList.HasVal(), u => userOrgIdList.Contains(u.OrgId))
+                                .Where(u => (request.BeginDate == null || u.CreateTime >= request.BeginDate) && (request.EndDate == null || u.CreateTime <= request.EndDate))
+                                .WhereIF(orgList.HasVal(), u => orgList.Contains(u.OrgId))
+                                .Select((u, o, p, eo) => new UserResponse
+                                {
+                                    Id = u.Id,
+                                    TenantId = u.TenantId,
+                                    Account = u.Account,
+                                    RealName = u.RealName,
+                                    Avatar = u.Avatar,
+                                    Birthday = u.Birthday,
+                                    Sex = u.Sex,
+                                    Age = u.Age,
+                                    IdCardNum = u.IdCardNum,
+                                    Nation = u.Nation,
+                                    HomeAddress = u.HomeAddress,
+                                    NativePlace = u.NativePlace,
+                                    Education = u.Education,
+                                    AccountType = u.AccountType,
+                                    Phone = u.Phone,
+                                    OrgId = u.OrgId,
+                                    OrgName = SqlFunc.MergeString(o.Code, "-", o.Name),
+                                    OrgStatus = SqlFunc.IIF(o.Status == BaseStatus.Enable, (BaseStatus?)null, o.Status),
+                                    PositionId = u.PositionId,
+                                    PositionName = SqlFunc.MergeString(p.Code, "-", p.Name),
+                                    ManagerUserId = u.ManagerUserId,
+                                    Birthplace = u.Birthplace,
+                                    Address = u.Address,
+                                    PoliticalStatus = u.PoliticalStatus,
+                                    HealthStatus = u.HealthStatus,
+                                    Height = u.Height,
+                                    Weight = u.Weight,
+                                    IsMarried = u.IsMarried,
+                                    IsDisabled = u.IsDisabled,
+                                    Grade = u.Grade,
+                                    Status = u.Status,
+                                    Orders = u.Orders,
+                                    Remark = u.Remark,
+                                    CreateTime = u.CreateTime,
+                                    UpdateTime = u.UpdateTime,
+                                    CreateUserId = u.CreateUserId,
+                                    CreateUser = SqlFunc.Subqueryable<UserLogin>().EnableTableFilter().Where(cu => cu.UserId == u.CreateUserId).Select(cu => SqlFunc.MergeString(cu.Account, "-", cu.RealName)),
+                                    UpdateUserId = u.UpdateUserId,
+                                    UpdateUser = SqlFunc.Subqueryable<UserLogin>().EnableTableFilter().Where(uu => uu.UserId == u.UpdateUserId).Select(uu => SqlFunc.MergeString(uu.Account, "-", uu.RealName)),
+                                    ExtOrgNames = SqlFunc.MappingColumn(SqlFunc.MergeString(SqlFunc.MappingColumn("", "eo.Code"), "-", SqlFunc.MappingColumn("", "eo.Name"))),
+                                })
+                               .Mapper((it, cache) =>
+                               {
+                                   var users = cache.Get(list =>
+                                   {
+                                       var ids = list.Select(x => x.Id).ToList();
+                                       using var repository = App.GetService<SqlSugarRepository<UserExtOrganization>>();
+
+                                       return repository.AsQueryable().ClearFilter().LeftJoin<Organization>((u, o) => u.OrgId == o.Id).Where((u, o) => ids.Contains(u.UserId)).Select((u, o) => new
+                                       {
+                                           u.UserId,
+                                           u.OrgId,
+                                           OrgName = SqlFunc.MergeString(o.Code, "-", o.Name),
+                                       }).ToList();
+                                   });
+
+                                   var extOrgs = users.Where(u => u.UserId == it.Id);
+                                   if (extOrgs.HasVal()) it.ExtOrgNames = string.Join(",", extOrgs.Select(u => u.OrgName));
+                               })
+                                .ToPagedListAsync(request.PageIndex, request.PageSize, cancellationToken);
+    }
+}
