@@ -35,14 +35,14 @@ namespace Rendanix.UserCenter.DataEntity
         [DisplayName("用户Id")]
         [Display(Name = "用户Id")]
         [SugarColumn(ColumnDescription = "用户Id", DefaultValue = "0")]
-        [ForeignKey(nameof(User), nameof(User.Id))]
+        [System.ForeignKey(nameof(User), nameof(User.Id))]
         public override long UserId { get; set; }
 
         /// <inheritdoc/>
         [DisplayName("菜单Id")]
         [Display(Name = "菜单Id")]
         [SugarColumn(ColumnDescription = "菜单Id", DefaultValue = "0")]
-        [ForeignKey(nameof(Menu), nameof(Menu.Id))]
+        [System.ForeignKey(nameof(Menu), nameof(Menu.Id))]
         public override long MenuId { get; set; }
 
         /// <inheritdoc/>

@@ -35,14 +35,14 @@ namespace Rendanix.UserCenter.DataEntity
         [DisplayName("用户Id")]
         [Display(Name = "用户Id")]
         [SugarColumn(ColumnDescription = "用户Id", DefaultValue = "0")]
-        [ForeignKey(nameof(User), nameof(User.Id))]
+        [System.ForeignKey(nameof(User), nameof(User.Id))]
         public virtual long UserId { get; set; }
 
         /// <inheritdoc/>
         [DisplayName("角色Id")]
         [Display(Name = "角色Id")]
         [SugarColumn(ColumnDescription = "角色Id", DefaultValue = "0")]
-        [ForeignKey(nameof(Role), nameof(Role.Id))]
+        [System.ForeignKey(nameof(Role), nameof(Role.Id))]
         public virtual long RoleId { get; set; }
 
         /// <inheritdoc/>

@@ -35,7 +35,7 @@ namespace Rendanix.UserCenter.DataEntity
         [DisplayName("系统用户Id")]
         [Display(Name = "系统用户Id")]
         [SugarColumn(ColumnDescription = "系统用户Id",DefaultValue ="0")]
-        [ForeignKey(nameof(User), nameof(User.Id))]
+        [System.ForeignKey(nameof(User), nameof(User.Id))]
         public virtual long UserId { get; set; }
 
         /// <summary>

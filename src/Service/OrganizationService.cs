@@ -1,5 +1,4 @@
 using Rendanix.CAP;
-using Rendanix.CAP.Abstraction;
 using Rendanix.DataAccess;
 using Rendanix.DataAccess.SqlSugar;
 using Rendanix.Enums;
@@ -16,10 +15,8 @@ using Furion.FriendlyException;
 using Mapster;
 using Microsoft.AspNetCore.Mvc;
 using System.ComponentModel;
-using Rendanix.DataSync.Abstraction;
 using Rendanix.Caching;
 using NewLife;
-using Yitter.IdGenerator;
 using Organization = Rendanix.UserCenter.DataEntity.Organization;
 using User = Rendanix.UserCenter.DataEntity.User;
 using Role = Rendanix.UserCenter.DataEntity.Role;

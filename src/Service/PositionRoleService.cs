@@ -1,9 +1,7 @@
 using Rendanix.Caching;
 using Rendanix.DataAccess.SqlSugar;
 using Rendanix.Model;
-using Rendanix.Model.Reponse;
 using Rendanix.Model.Request;
-using Rendanix.Srvices;
 using Rendanix.UserCenter.DataEntity;
 using Rendanix.UserCenter.Request;
 using Rendanix.UserCenter.Response;
@@ -16,6 +14,7 @@ using Microsoft.Extensions.DependencyInjection;
 using SqlSugar;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using UserExtOrganization = Rendanix.UserCenter.DataEntity.UserExtOrganization;
 
 namespace Rendanix.UserCenter.Service;
 

@@ -246,6 +246,7 @@ public class PositionService(
     /// <param name="cancellationToken">取消操作令牌</param>
     /// <returns>操作成功返回True及添加的职位ID，失败返回False及0</returns>
     /// <exception cref="AppException">当编码重复时抛出</exception>
+    [NonAction]
     public async Task<(bool, long)> AddAsync(AddPositionRequest request, CancellationToken cancellationToken = default)
     {
         // 重复性验证
@@ -279,6 +280,7 @@ public class PositionService(
     /// <param name="cancellationToken">取消操作令牌</param>
     /// <returns>操作成功返回True，失败返回False</returns>
     /// <exception cref="AppException">当编码重复时抛出</exception>
+    [NonAction]
     public async Task<bool> UpdateAsync(UpdatePositionRequest request, CancellationToken cancellationToken = default)
     {
         // 重复性验证

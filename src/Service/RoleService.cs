@@ -1,5 +1,4 @@
 using Rendanix.Core;
-using Rendanix.Core.UnifyResult;
 using Rendanix.DataAccess.SqlSugar;
 using Rendanix.Model;
 using Rendanix.Model.Request;

@@ -10,7 +10,6 @@ using Rendanix.Model;
 using Rendanix.Model.Request;
 using Rendanix.Service;
 using Rendanix.UserCenter.DataEntity;
-using Rendanix.UserCenter.Enums;
 using Rendanix.UserCenter.Request;
 using Rendanix.UserCenter.Response;
 using Furion;
@@ -19,7 +18,6 @@ using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using Furion.FriendlyException;
 using Furion.JsonSerialization;
-using Furion.SpecificationDocument;
 using Mapster;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
@@ -28,6 +26,10 @@ using Microsoft.Extensions.DependencyInjection;
 using SqlSugar;
 using System.ComponentModel;
 using User = Rendanix.UserCenter.DataEntity.User;
+using Organization = Rendanix.UserCenter.DataEntity.Organization;
+using Role = Rendanix.UserCenter.DataEntity.Role;
+using Position = Rendanix.UserCenter.DataEntity.Position;
+using UserExtOrganization = Rendanix.UserCenter.DataEntity.UserExtOrganization;
 
 namespace Rendanix.UserCenter.Service;
 

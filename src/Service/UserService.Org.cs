@@ -5,6 +5,7 @@ using Rendanix.UserCenter.Request;
 using Rendanix.UserCenter.Response;
 using Organization = Rendanix.UserCenter.DataEntity.Organization;
 using Position = Rendanix.UserCenter.DataEntity.Position;
+using UserExtOrganization = Rendanix.UserCenter.DataEntity.UserExtOrganization;
 
 namespace Rendanix.UserCenter.Service;
 
@@ -23,21 +24,7 @@ public partial class UserService
         var orgList = new List<long>();
         if (request?.OrgId > 0)
         {
-            var org = await _organizationService.GetCacheOrganizationByIdAsync(request.OrgId, cancellationToken);
-            if (org?.Id > 0)
-            {
-                var orgs = await _organizationService.GetCacheChildOrgIdListByPidAsync(org.Pid, cancellationToken);
-                if (orgs.Count > 0)
-                {
-                    var list = orgs.First(u => u.Id == request.OrgId);
-                    userOrgIdList.Add(request.OrgId);
-                    if (list.Pid.ToString() != org.OrgTreePath)
-                    {
-                        var childList = orgs.Where(x => x.OrgTreePath.StartsWith(org.OrgTreePath));
-                        userOrgIdList.AddRange(childList.Select(u => u.Id));
-                    }
-                }
-            }
+            userOrgIdList.AddRange(await _organizationService.GetChildIdsWithSelfByIdAsync(request.OrgId, cancellationToken));
             if (userOrgIdList.Count == 0)
             {
                 return new PagedList<UserResponse>();
@@ -65,13 +52,11 @@ public partial class UserService
                                     RealName = u.RealName,
                                     Avatar = u.Avatar,
                                     Birthday = u.Birthday,
-                                    Sex = u.Sex,
+                                    Gender = u.Gender,
                                     Age = u.Age,
                                     IdCardNum = u.IdCardNum,
                                     Nation = u.Nation,
-                                    HomeAddress = u.HomeAddress,
-                                    NativePlace = u.NativePlace,
-                                    Education = u.Education,
+                                    CultureLevel = u.CultureLevel,
                                     AccountType = u.AccountType,
                                     Phone = u.Phone,
                                     OrgId = u.OrgId,
@@ -80,25 +65,18 @@ public partial class UserService
                                     PositionId = u.PositionId,
                                     PositionName = SqlFunc.MergeString(p.Code, "-", p.Name),
                                     ManagerUserId = u.ManagerUserId,
-                                    Birthplace = u.Birthplace,
                                     Address = u.Address,
                                     PoliticalStatus = u.PoliticalStatus,
-                                    HealthStatus = u.HealthStatus,
-                                    Height = u.Height,
-                                    Weight = u.Weight,
-                                    IsMarried = u.IsMarried,
-                                    IsDisabled = u.IsDisabled,
-                                    Grade = u.Grade,
                                     Status = u.Status,
-                                    Orders = u.Orders,
+                                    OrderNo = u.OrderNo,
                                     Remark = u.Remark,
                                     CreateTime = u.CreateTime,
-                                    UpdateTime = u.UpdateTime,
-                                    CreateUserId = u.CreateUserId,
-                                    CreateUser = SqlFunc.Subqueryable<UserLogin>().EnableTableFilter().Where(cu => cu.UserId == u.CreateUserId).Select(cu => SqlFunc.MergeString(cu.Account, "-", cu.RealName)),
-                                    UpdateUserId = u.UpdateUserId,
-                                    UpdateUser = SqlFunc.Subqueryable<UserLogin>().EnableTableFilter().Where(uu => uu.UserId == u.UpdateUserId).Select(uu => SqlFunc.MergeString(uu.Account, "-", uu.RealName)),
-                                    ExtOrgNames = SqlFunc.MappingColumn(SqlFunc.MergeString(SqlFunc.MappingColumn("", "eo.Code"), "-", SqlFunc.MappingColumn("", "eo.Name"))),
+                                    ModifyTime = u.ModifyTime,
+                                    CreateBy = u.CreateBy,
+                                    CreateUserName = u.CreateUserName,
+                                    ModifyBy = u.ModifyBy,
+                                    ModifyUserName = u.ModifyUserName,
+                                    ExtOrgNames = SqlFunc.MergeString(eo.Code, "-", eo.Name),
                                 })
                                .Mapper((it, cache) =>
                                {
