@@ -65,7 +65,7 @@ public class MenuService : IDynamicApiController, IMenuService, ITransient
                 .Where(u => u.Status == CommonStatus.ENABLE)
                 .OrderBy(u => new { u.OrderNo, u.Id });
 
-            menuTree = await query.ToTreeAsync(u => u.Children, u => u.ParentId, 0);
+            menuTree = await query.ToTreeAsync(u => u.Children, u => u.ParentId, appId);
         }
         else
         {
@@ -423,11 +423,11 @@ public class MenuService : IDynamicApiController, IMenuService, ITransient
     {
         var roleIdList = (await _userRoleService.GetUserRoleIdsAsync(_userManager.UserId,token))
             .Concat(await _positionRoleService.GetCurrentOrgOwnRoleIdsAsync(token)).Distinct();
-        // Roles come from both the user and the current organization's positions. With none, null
-        // is returned.
+        // Roles come from both the user and the current organization's positions. With none, an
+        // empty list is returned.
         if (!roleIdList.HasVal())
         {
-            return null;
+            return Array.Empty<long>();
         }
 
         return await _roleMenuService.GetRoleMenuIdsAsync(roleIdList,token);

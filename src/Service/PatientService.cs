@@ -518,7 +518,7 @@ public class PatientService : IPatientService
                 // The similarity algorithm is read from configuration on each keyword search.
                 var similarity = await configClient.GetConfigValueAsync<StringSimilarity>("reimb_applyProject_similarity", cancellationToken);
                 // Each person is scored by the higher of the card number and the lowercased name
-                // similarity. Ties are ordered by card number.
+                // similarity, the most similar first. Ties are ordered by card number.
                 query = query.Select(x => new
                 {
                     Personnel = x,
@@ -526,7 +526,7 @@ public class PatientService : IPatientService
                         x.IdCardNum.HasVal() ? keyword.Similarity(x.IdCardNum, similarity, false) : 0,
                         x.Name.HasVal() ? keyword.ToLower().Similarity(x.Name.ToLower(), similarity, false) : 0)
                 })
-                .OrderBy(x => x.Score)
+                .OrderByDescending(x => x.Score)
                 .ThenBy(x => x.Personnel.IdCardNum)
                 .Select(x => x.Personnel);
             }

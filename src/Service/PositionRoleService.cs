@@ -258,11 +258,8 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
     [HttpDelete, ApiDescriptionSettings(Name = "Delete")]
     public virtual async Task<bool> DeleteAsync([FromQuery] KeyPositionRoleRequest request, CancellationToken cancellationToken = default)
     {
+        await ClearPermsCacheAsync(request, cancellationToken);
         var result = await _repository.DeleteAsync(x => x.OrgId == request.OrgId && x.PositionId == request.PositionId, cancellationToken);
-        if (result)
-        {
-            await ClearPermsCacheAsync(request, cancellationToken);
-        }
 
         return result;
     }

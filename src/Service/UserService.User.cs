@@ -427,6 +427,7 @@ public partial class UserService
             result = user.Id > 0;
         }
 
+        request.Id = user.Id;
         await UpdateRoleAndExtOrgAsync(request, cancellationToken);
 
         return (result, result ? user.Id : 0);
@@ -440,6 +441,8 @@ public partial class UserService
 
         var item = await _repository.AsQueryable().FirstAsync(x => x.Id == request.Id, cancellationToken);
         if (item == null) throw Oops.Oh(ErrorCode.D1018);
+        var user = await _repository.AsQueryable().ClearFilter().FirstAsync(u => u.Id == request.Id, cancellationToken);
+        var roleIds = await GetOwnRolesAsync(request.Id);
 
         // 不修改密码、状态
         var isOk = await _repository.AsUpdateable(request.Adapt(item))
@@ -456,8 +459,6 @@ public partial class UserService
         if (isOk)
         {
             CacheUtil.DeleteUserOrgCache(request.Id, _repository.Context.CurrentConnectionConfig.ConfigId.ToString());
-            var user = await _repository.AsQueryable().ClearFilter().FirstAsync(u => u.Id == request.Id, cancellationToken);
-            var roleIds = await GetOwnRolesAsync(request.Id);
             if (request.OrgId != user.OrgId || (request.RoleIds.HasVal() && roleIds.HasVal() && !request.RoleIds.OrderBy(u => u).SequenceEqual(roleIds.OrderBy(u => u))) || ((request.RoleIds.HasVal() && roleIds.IsEmpty()) || (request.RoleIds.IsEmpty() && roleIds.HasVal())))
             {
                 // 组织ID发生变更或角色发成变更，则用户退出系统，用户重新登录后生成新的token

@@ -54,6 +54,7 @@ namespace Microsoft.Extensions.DependencyInjection
             {
                 o.Conventions.Add(new DynamicApiConvention());
                 o.Filters.Add(new FriendlyExceptionFilter());
+                o.OutputFormatters.RemoveType<Microsoft.AspNetCore.Mvc.Formatters.StringOutputFormatter>();
             });
             mvc.ConfigureApplicationPartManager(m =>
             {
