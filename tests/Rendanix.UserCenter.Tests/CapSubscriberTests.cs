@@ -1,8 +1,6 @@
 using System.Text.Json;
 using DotNetCore.CAP;
 using DotNetCore.CAP.Internal;
-using DotNetCore.CAP.Messages;
-using DotNetCore.CAP.Persistence;
 using Microsoft.Extensions.DependencyInjection;
 using Rendanix.DataSync;
 using Rendanix.Enums;
@@ -17,7 +15,7 @@ namespace Rendanix.UserCenter.Tests;
 public class CapSubscriberTests(UserCenterApp app)
 {
     private const string Topic = "Rendanix.UserCenter.";
-    private ISqlSugarClient Db => app.Services.GetRequiredService<ISqlSugarClient>();
+    private ISqlSugarClient Db => app.Db;
     private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..12];
 
     private Task Publish(string topic, object body) => app.Services.GetRequiredService<ICapPublisher>().PublishAsync(Topic + topic, body);
@@ -35,10 +33,8 @@ public class CapSubscriberTests(UserCenterApp app)
     /// <summary>The sync result published under <paramref name="name"/>, read back from CAP's storage.</summary>
     private async Task<SyncResult> Published(string name)
     {
-        var monitoring = app.Services.GetRequiredService<IDataStorage>().GetMonitoringApi();
-        var page = await Until(() => monitoring.GetMessagesAsync(new() { MessageType = MessageType.Publish, Name = name, StatusName = "Succeeded", PageSize = 5 }),
-            p => p.Items.Count > 0);
-        return JsonDocument.Parse(page.Items.Single().Content).RootElement.GetProperty("Value").Deserialize<SyncResult>(JsonSerializerOptions.Web);
+        var contents = await Until(() => app.Published(name), p => p.Length > 0);
+        return JsonDocument.Parse(contents.Single()).RootElement.GetProperty("Value").Deserialize<SyncResult>(JsonSerializerOptions.Web);
     }
 
     private async Task<long> Sync<T>(string topic, T data, long id, long businessId = 0, bool deleted = false)

@@ -14,7 +14,7 @@ namespace Rendanix.UserCenter.Tests;
 public class OrganizationAndPositionTests(UserCenterApp app)
 {
     private readonly HttpClient _su = app.Client();
-    private ISqlSugarClient Db => app.Services.GetRequiredService<ISqlSugarClient>();
+    private ISqlSugarClient Db => app.Db;
     private static string U() => Guid.NewGuid().ToString("N")[..10];
     private static long Id() => Random.Shared.NextInt64(1L << 40, 1L << 50);
     private HttpClient As(long userId, long orgId) => app.Client(UserCenterApp.Token(userId, 0, 1300000000001, orgId, "u" + userId));

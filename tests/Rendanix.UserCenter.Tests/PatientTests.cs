@@ -1,7 +1,4 @@
 using System.Text.Json;
-using DotNetCore.CAP.Messages;
-using DotNetCore.CAP.Monitoring;
-using DotNetCore.CAP.Persistence;
 using Microsoft.Extensions.DependencyInjection;
 using Rendanix.DataAccess.SqlSugar;
 using Rendanix.DataSync;
@@ -166,8 +163,7 @@ public class PatientTests(UserCenterApp app)
             Id = 7, TableName = "patient", BusinessId = businessId, IsDeleted = name == null, ResultEventId = eventId ?? ev,
             Data = name == null ? null : new() { Name = name + Tag, CardType = CardType.Passport, IdCardNum = idCardNum }
         };
-        async Task<string[]> Published() => (await app.Services.GetRequiredService<IDataStorage>().GetMonitoringApi()
-            .GetMessagesAsync(new MessageQueryDto { MessageType = MessageType.Publish, Name = ev, PageSize = 50 })).Items.Select(x => x.Content).ToArray();
+        Task<string[]> Published() => app.Published(ev);
         async Task<string> Name(long id) => (await Get($"id={id}")).GetProperty("name").GetString();
 
         Assert.True(await svc.SyncAsync(R("Sy1", card)));

@@ -15,7 +15,7 @@ public class PositionRoleAndMenuTests(UserCenterApp app)
     private readonly HttpClient _c = app.Client();
     private static int _n = Random.Shared.Next(10_000_000, 80_000_000);
     private static string U(string p) => p + Interlocked.Increment(ref _n);
-    private ISqlSugarClient Db => app.Services.GetRequiredService<ISqlSugarClient>();
+    private ISqlSugarClient Db => app.Db;
     private ICacheService Cache => app.Services.GetRequiredService<ICacheService>();
     private T Ins<T>(T e) where T : class, new() { Db.Insertable(e).ExecuteCommand(); return e; }
     private static long[] Ids(JsonElement a, string p) => a.EnumerateArray().Select(x => x.GetProperty(p).GetInt64()).ToArray();

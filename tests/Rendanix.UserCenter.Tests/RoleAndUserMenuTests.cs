@@ -15,7 +15,7 @@ namespace Rendanix.UserCenter.Tests;
 public class RoleAndUserMenuTests(UserCenterApp app)
 {
     private readonly HttpClient _client = app.Client();
-    private ISqlSugarClient Db => app.Services.GetRequiredService<ISqlSugarClient>();
+    private ISqlSugarClient Db => app.Db;
     private ICacheService Cache => app.Services.GetRequiredService<ICacheService>();
     private static string Tag() => Guid.NewGuid().ToString("N")[..10];
     private static long NewId() => Random.Shared.NextInt64(1_000_000, 1_000_000_000_000);

@@ -17,7 +17,7 @@ namespace Rendanix.UserCenter.Tests;
 public class TenantTests(UserCenterApp app)
 {
     private readonly HttpClient _client = app.Client();
-    private ISqlSugarClient Db => app.Services.GetRequiredService<ISqlSugarClient>();
+    private ISqlSugarClient Db => app.Db;
     private static string Uid() => Guid.NewGuid().ToString("N")[..10];
     private static long L(JsonElement e, string p) => e.GetProperty(p).GetInt64();
     private static string S(JsonElement e, string p) => e.GetProperty(p).GetString();

@@ -2,11 +2,15 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text.Json;
+using DotNetCore.CAP.Messages;
+using DotNetCore.CAP.Monitoring;
+using DotNetCore.CAP.Persistence;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
+using SqlSugar;
 using Xunit;
 
 namespace Rendanix.UserCenter.Tests;
@@ -59,6 +63,12 @@ public class UserCenterApp : WebApplicationFactory<Program>
     }
 
     public T Service<T>(Func<IServiceProvider, T> get) => get(Services.CreateScope().ServiceProvider);
+
+    public ISqlSugarClient Db => Services.GetRequiredService<ISqlSugarClient>();
+
+    /// <summary>The contents of the messages published under <paramref name="name"/>, as CAP stored them.</summary>
+    public async Task<string[]> Published(string name) => (await Services.GetRequiredService<IDataStorage>().GetMonitoringApi()
+        .GetMessagesAsync(new MessageQueryDto { MessageType = MessageType.Publish, Name = name, PageSize = 50 })).Items.Select(x => x.Content).ToArray();
 }
 
 [CollectionDefinition(Name)]

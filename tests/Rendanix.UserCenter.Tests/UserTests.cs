@@ -1,8 +1,5 @@
 using System.Security.Claims;
 using System.Text.Json;
-using DotNetCore.CAP.Messages;
-using DotNetCore.CAP.Monitoring;
-using DotNetCore.CAP.Persistence;
 using Furion.DataEncryption;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -22,7 +19,7 @@ public class UserTests(UserCenterApp app)
     private const long Tenant = 1300000000001;
     private static long _n = 1791000000000;
     private readonly HttpClient _client = app.Client();
-    private ISqlSugarClient Db => app.Services.GetRequiredService<ISqlSugarClient>();
+    private ISqlSugarClient Db => app.Db;
     private ICacheService Cache => app.Services.GetRequiredService<ICacheService>();
 
     private static long N() => Interlocked.Increment(ref _n);
@@ -233,9 +230,7 @@ public class UserTests(UserCenterApp app)
         Assert.False(Db.Queryable<User>().Where(u => u.Id == id).Any());
         var failed = "user.sync.fail." + N();
         Assert.False(await Sync(0, null, ev: failed));
-        var monitor = app.Services.GetRequiredService<IDataStorage>().GetMonitoringApi();
-        async Task<long> Published(string name) => (await monitor.GetMessagesAsync(new MessageQueryDto { MessageType = MessageType.Publish, Name = name, PageSize = 10 })).Totals;
-        Assert.Equal(3L, await Published(e));
-        Assert.Equal(0L, await Published(failed));
+        Assert.Equal(3, (await app.Published(e)).Length);
+        Assert.Empty(await app.Published(failed));
     }
 }
