@@ -31,11 +31,11 @@ public class AddTenantRequest
     public int OrderNo { get; set; }
     public string Remark { get; set; }
     public BaseStatus Status { get; set; } = BaseStatus.Enable;
+    public long OrgId { get; set; }
+    public long UserId { get; set; }
 }
 
 /// <summary>更新租户请求</summary>
 public class UpdateTenantRequest : AddTenantRequest
 {
-    public long OrgId { get; set; }
-    public long UserId { get; set; }
 }

@@ -301,9 +301,9 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
             // Roles come from the current user's own organization and position and from any extra
             // organization memberships. With a positive current organization id the result is
             // limited to that organization, otherwise to the user's home organization.
-            var roleIds = await query.LeftJoin<DataEntity.User>((pr, u) => pr.OrgId == u.OrgId && pr.PositionId == u.PositionId)
+            var roleIds = await query.LeftJoin<DataEntity.User>((pr, u) => u.Id == _userManager.UserId)
                            .LeftJoin<UserExtOrganization>((pr, u, ueo) => u.Id == ueo.UserId && pr.OrgId == ueo.OrgId && pr.PositionId == ueo.PositionId)
-                           .Where((pr, u, ueo) => u.Id == _userManager.UserId)
+                           .Where((pr, u, ueo) => u.Id == _userManager.UserId && ((pr.OrgId == u.OrgId && pr.PositionId == u.PositionId) || ueo.UserId == u.Id))
                            .WhereIF((_userManager.OrgId > 0), (pr, u, ueo) => pr.OrgId == _userManager.OrgId)
                            .WhereIF((_userManager.OrgId <= 0), (pr, u, ueo) => pr.OrgId == u.OrgId)
                            .Select((pr, u, ueo) => pr.RoleId).Distinct().ToListAsync(cancellationToken);

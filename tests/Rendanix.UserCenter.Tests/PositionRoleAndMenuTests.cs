@@ -106,6 +106,11 @@ public class PositionRoleAndMenuTests(UserCenterApp app)
         await Set(Org().Id, pos.Id, Role());
         var uid = Ins(new User { Account = U("acc"), OrgId = org.Id, PositionId = pos.Id }).Id;
         Assert.Equal(new[] { r }, (await As(uid, "", org.Id).Get("/api/position-role/current-org-own-role-ids")).EnumerateArray().Select(x => x.GetInt64()));
+        // signed in at an extension organisation, with the position held there
+        var (ext, extPos, r2) = (Org(), Pos(), Role());
+        await Set(ext.Id, extPos.Id, r2);
+        Ins(new UserExtOrganization { UserId = uid, OrgId = ext.Id, PositionId = extPos.Id });
+        Assert.Equal(new[] { r2 }, (await As(uid, "", ext.Id).Get("/api/position-role/current-org-own-role-ids")).EnumerateArray().Select(x => x.GetInt64()));
     }
 
     [Fact]

@@ -171,6 +171,12 @@ public class TenantTests(UserCenterApp app)
         var name = "Synced " + Uid();
         Assert.True(await svc.SyncAsync(new SyncRequest<AddTenantRequest> { Id = 7, TableName = "Tenant", ResultEventId = "tenant.sync.result", Data = new AddTenantRequest { Name = name, AdminAccount = "adm-" + Uid() } }));
         long id = L((await _client.Get($"/api/tenant/page?name={Uri.EscapeDataString(name)}")).GetProperty("items")[0], "id");
+        var t = await _client.Get($"/api/tenant/get?id={id}");
+        var ev = "tenant.sync.update." + Uid();
+        var data = new AddTenantRequest { Name = name + " renamed", AdminAccount = S(t, "adminAccount"), OrgId = L(t, "orgId"), UserId = L(t, "userId") };
+        Assert.True(await svc.SyncAsync(new SyncRequest<AddTenantRequest> { Id = 8, TableName = "Tenant", ResultEventId = ev, BusinessId = id, Data = data }));
+        Assert.Equal(data.Name, S(await _client.Get($"/api/tenant/get?id={id}"), "name"));
+        Assert.Contains($"\"BusinessId\":{id}", Assert.Single(await app.Published(ev)));
         Assert.True(await svc.SyncAsync(new SyncRequest<AddTenantRequest> { Id = 7, TableName = "Tenant", ResultEventId = "tenant.sync.result", IsDeleted = true, BusinessId = id }));
         Assert.Equal(JsonValueKind.Undefined, (await _client.Get($"/api/tenant/get?id={id}")).ValueKind);
     }
