@@ -129,7 +129,6 @@ namespace Rendanix.UserCenter.DataEntity
         /// </summary>
         [Display(Name = "政治面貌"), DisplayName("政治面貌")]
         [SqlSugar.SugarColumn(DefaultValue = "13", ColumnDescription = "政治面貌")]
-        [MaxLength(16)]
         public override PoliticalStatus PoliticalStatus { get; set; } = PoliticalStatus.Masses;
 
         /// <summary>

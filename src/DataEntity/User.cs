@@ -232,7 +232,6 @@ public class User : Rendanix.Model.User<Organization, Position, User>, IDataEnti
     [Display(Name = "政治面貌")]
     [DisplayName("政治面貌")]
     [SugarColumn(ColumnDescription = "政治面貌", DefaultValue = "13")]
-    [MaxLength(16)]
     public override PoliticalStatus PoliticalStatus { get; set; }
 
     /// <summary>

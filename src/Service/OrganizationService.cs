@@ -302,11 +302,12 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
             throw Oops.Oh(ErrorCode.D1015);
         }
 
-        // 若非超级管理员，则树形切换需校验当前登录用户是否包含ID的数据范围
+        // 若非超级管理员，则树形切换需校验当前登录用户是否包含ID及新父ID的数据范围
         if (!isSync && !_userManager.SuperAdmin)
         {
             var orgIdList = await GetUserOrgIdsAsync(cancellationToken);
-            if (orgIdList.Count() < 1 || !orgIdList.Contains(request.Id))
+            if (orgIdList.Count() < 1 || !orgIdList.Contains(request.Id)
+                || (!orgIdList.Contains(request.ParentId) && await _repository.IsAnyAsync(u => u.Id == request.Id && u.ParentId != request.ParentId, cancellationToken)))
             {
                 throw Oops.Oh(ErrorCode.D2003);
             }
@@ -463,7 +464,7 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
             }
 
             if (request.Data.ParentId == 0) {
-                request.Data.ParentId = await  _repository.AsQueryable().Where(x=>x.TenantId == request.Data.TenantId && x.ParentId == 0).Select(x=>x.Id).FirstAsync(cancellationToken);
+                request.Data.ParentId = await  _repository.AsQueryable().Where(x=>x.TenantId == request.Data.TenantId && x.ParentId == 0 && x.Id != request.Data.Id).Select(x=>x.Id).FirstAsync(cancellationToken);
             }
             if (!isHaveId && request.Data is not null && request.Data.Code.HasVal() )
             {
@@ -477,7 +478,7 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
                     }
                 }
             }
-            if (!isHaveId && request.Data is not null && request.Data.Code.HasVal())
+            if (!isHaveId && request.Data is not null && request.Data.Name.HasVal())
             {
                 if (await _repository.IsAnyAsync(x => x.TenantId == request.Data.TenantId && x.ParentId == request.Data.ParentId && x.Name == request.Data.Name, cancellationToken))
                 {
@@ -621,7 +622,7 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
                 if (u.DataScope == DataScope.CUSTOM)
                 {
                     customDataScopeRoleIdList.Add(u.Id);
-                    strongerDataScopeType = (int)u.DataScope;
+                    strongerDataScopeType = Math.Min(strongerDataScopeType, (int)u.DataScope);
                 }
                 else if ((int)u.DataScope <= strongerDataScopeType)
                 {

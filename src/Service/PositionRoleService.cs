@@ -219,7 +219,9 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
 
         // Set is a full replace: every existing role of this organization and position pair is
         // deleted first, so an empty RoleIds list leaves the position with no roles. Under the
-        // unit of work a failed insert rolls back the delete as well.
+        // unit of work a failed insert rolls back the delete as well. The users of the old rows
+        // have their cache cleared before those rows go.
+        await ClearPermsCacheAsync(request, cancellationToken);
         await _repository.DeleteAsync(x => x.OrgId == request.OrgId && x.PositionId == request.PositionId, cancellationToken);
 
         if (request.RoleIds.HasVal())
@@ -234,7 +236,7 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
             result = await _repository.InsertAsync(positionRoles, cancellationToken);
         }
 
-        // The cache is cleared only when the insert succeeded or no insert was needed; the user
+        // The cache is cleared again when the insert succeeded or no insert was needed; this user
         // lookup runs after the replace and inside the same unit of work.
         if (result)
         {

@@ -145,7 +145,7 @@ public class PositionService(
             }
             // This second lookup, by name within the tenant, runs only when the code lookup found
             // nothing.
-            if (!isGetId && request.Data != null && request.Data.Code.HasVal() &&
+            if (!isGetId && request.Data != null && request.Data.Name.HasVal() &&
                 await _repository.IsAnyAsync(x => x.TenantId == request.Data.TenantId && x.Name == request.Data.Name,
                     cancellationToken))
             {

@@ -53,8 +53,8 @@ public class RoleMenuService(
             MenuId = u                            // 菜单ID
         }).ToList();
 
-        // 批量插入授权记录
-        var result = await _repository.InsertAsync(menus, token);// 批量插入授权记录
+        // 批量插入授权记录；没有菜单时只清空授权
+        var result = menus.Count == 0 || await _repository.InsertAsync(menus, token);// 批量插入授权记录
 
         // 清除按钮权限缓存
         if (result)

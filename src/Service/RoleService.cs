@@ -99,7 +99,7 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
     {
         if (request.MenuIds.IsEmpty())
         {
-            return false;
+            return await GrantMenuAsync(new GrantRoleMenuRequest { Id = request.Id }, token);
         }
 
         var pMenuIds = await _menuRepository.AsQueryable().Where(u => request.MenuIds.Contains(u.Id) && u.ParentId == 0).Select(u => u.Id).ToListAsync(token);
@@ -191,7 +191,7 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
             //清空缓存中的机构赋权权限
             CacheUtil.DeleteUserOrgCache(userId, _repository.Context.CurrentConnectionConfig.ConfigId.ToString());
         }
-        var role = await _repository.GetFirstAsync(u => u.Id == request.Id, cancellationToken);
+        var role = await _repository.GetFirstAsync(u => u.Id == request.Id, cancellationToken) ?? throw Oops.Oh(ErrorCode.D5000);
         var dataScope = request.DataScope;
         if (!_userManager.SuperAdmin)
         {

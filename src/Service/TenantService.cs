@@ -207,11 +207,25 @@ public class TenantService : ITenantService
 
         tenant.Status = request.Status;
         // Only Status is written, so the other fields loaded above are not saved back. The result
-        // is true only if a row changed.
-        return await _repository.AsUpdateable(tenant).UpdateColumns(u => new
+        // is true only if a row changed; then the sync side, the cached tenants and the options
+        // follow the new status.
+        var result = await _repository.AsUpdateable(tenant).UpdateColumns(u => new
         {
             u.Status
         }).ExecuteCommandAsync(cancellationToken) > 0;
+        if (result)
+        {
+            await _tenantClient.SetAsync(new DataSync.Request.SetTenantRequest
+            {
+                Id = tenant.Id,
+                Name = (await GetAsync(tenant.Id, cancellationToken)).Name,
+                Disabled = request.Status == BaseStatus.Inactive,
+                Remark = tenant.Remark
+            }, cancellationToken);
+            await CacheTenantAsync(request.Id, cancellationToken);
+            RemoveOptionsCache();
+        }
+        return result;
     }
 
     /// <summary>
@@ -508,10 +522,14 @@ public class TenantService : ITenantService
         }
 
         // request.Id comes in as the tenant id and is overwritten here with the admin's first role
-        // id. If the admin has no roles it becomes 0 before the grant runs.
+        // id. An admin with no roles gets no grant.
         var roleIds = await _userRoleService.GetUserRoleIdsAsync(tenantAdminUser.Id, cancellationToken);
+        if (!roleIds.HasVal())
+        {
+            return false;
+        }
         //默认只授权一个角色，如果有多个，则取第一个
-        request.Id = roleIds.HasVal() ? roleIds.FirstOrDefault() : 0;
+        request.Id = roleIds.FirstOrDefault();
 
         return await _roleMenuService.GrantRoleMenuAsync(request, cancellationToken);
     }
@@ -768,6 +786,11 @@ public class TenantService : ITenantService
             // scope.
             lock (db)
             {
+                // Another request may have added the connection while this one waited.
+                if (db.IsAnyConnection(tenantId.ToString()))
+                {
+                    return db.GetConnectionScope(tenantId.ToString());
+                }
                 var tenant = _cacheService.Get<IEnumerable<Tenant>>("sys_tenant")?.FirstOrDefault(u => u.Id == tenantId);
 
                 if (tenant == null)

@@ -39,7 +39,7 @@ public class UserExtOrganizationService: IUserExtOrganizationService
     /// <returns></returns>
     public async Task<bool> UpdateUserExtOrgAsync(long userId, IEnumerable<Model.UserExtOrganization> extOrgs, CancellationToken cancellationToken = default)
     {
-        var result = await _repository.DeleteAsync(u => u.UserId == userId, cancellationToken);
+        var result = await DeleteUserExtOrgByUserIdAsync(userId, cancellationToken);
         if (extOrgs.IsEmpty() || !result)
         {
             return result;

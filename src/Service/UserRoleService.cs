@@ -20,9 +20,9 @@ namespace Rendanix.UserCenter.Service
         }
         public async Task<bool> GrantUserRoleAsync(GrantUserRoleRequest request, CancellationToken token = default)
         {
-            var result = await _repository.DeleteAsync(u => u.UserId == request.UserId, token);
-            // With no role ids the call only removes the user's existing links. A failed delete
-            // also returns here, so no new links are inserted.
+            var result = await DeleteUserRoleByUserIdAsync(request.UserId, token);
+            // With no role ids the call only removes the user's existing links and their cached
+            // buttons. A failed delete also returns here, so no new links are inserted.
             if (request.RoleIds.IsEmpty() || !result)
             {
                 return result;
@@ -47,11 +47,12 @@ namespace Rendanix.UserCenter.Service
         {
             // The affected user ids are read before the delete, because afterwards no link to this
             // role would be left to find them. They are read in batches of 300, and a linked token
-            // is only created when the caller passes one.
+            // is only created when the caller passes one, and disposed afterwards.
+            using var linkedTokenSource = token!=default? CancellationTokenSource.CreateLinkedTokenSource(token):null;
             await _repository.AsQueryable().Where(u=>u.RoleId == roleId).Select(u=>u.UserId).ForEachAsync(userId=> {
                 _cacheService.RemoveByPrefixKey("sys_user_button:" + userId.ToString());//删除缓存
                 _cacheService.Remove("sys_user_button:" + userId.ToString());
-            },300,token!=default? CancellationTokenSource.CreateLinkedTokenSource(token):null);
+            },300,linkedTokenSource);
             return await _repository.DeleteAsync(u => u.RoleId == roleId, token);
         }
         public async Task<bool> DeleteUserRoleByUserIdAsync(long userId, CancellationToken token = default)

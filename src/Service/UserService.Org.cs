@@ -94,7 +94,7 @@ public partial class UserService
                                    });
 
                                    var extOrgs = users.Where(u => u.UserId == it.Id);
-                                   if (extOrgs.HasVal()) it.ExtOrgNames = string.Join(",", extOrgs.Select(u => u.OrgName));
+                                   it.ExtOrgNames = extOrgs.HasVal() ? string.Join(",", extOrgs.Select(u => u.OrgName)) : null;
                                })
                                 .ToPagedListAsync(request.PageIndex, request.PageSize, cancellationToken);
     }

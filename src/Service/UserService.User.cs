@@ -280,9 +280,11 @@ public partial class UserService
     /// <param name="userId">用户Id.</param>
     /// <param name="cancellationToken"><see cref="CancellationToken"/>.</param>
     [DisplayName("获取用户拥有机构集合")]
-    public Task<IEnumerable<long>> GetOwnOrganizationsAsync(long userId, CancellationToken cancellationToken = default)
+    public async Task<IEnumerable<long>> GetOwnOrganizationsAsync(long userId, CancellationToken cancellationToken = default)
     {
-        return _userRoleService.GetUserRoleIdsAsync(userId, cancellationToken);
+        var user = await _repository.GetFirstAsync(u => u.Id == userId, cancellationToken);
+        var extOrgs = await _userExtOrganizationService.GetUserExtOrgsAsync(userId, cancellationToken);
+        return extOrgs.Select(o => o.OrgId).Prepend(user?.OrgId ?? 0).Where(o => o > 0).Distinct().ToList();
     }
 
     /// <summary>

@@ -67,16 +67,21 @@ public class CapSubscriberTests(UserCenterApp app)
         Assert.Equal(rootId, (await Row<Organization>(o => o.Id == childId)).ParentId);
         Assert.Equal(childId, await Sync("Organization:Sync", new AddOrganizationRequest { TenantId = tenant, Name = "second", Code = code }, 2));
         await Row<Organization>(o => o.Id == childId, o => o.Name == "second");
+        // the root itself synced again stays the root
+        Assert.Equal(rootId, await Sync("Organization:Sync", new AddOrganizationRequest { TenantId = tenant, Name = root + "-2", Code = root }, 1, rootId));
+        await Row<Organization>(o => o.Id == rootId, o => o.Name == root + "-2" && o.ParentId == 0);
     }
 
     [Fact]
-    public async Task PositionSyncInsertsAndUpdatesByCode()
+    public async Task PositionSyncInsertsAndUpdatesByCodeOrName()
     {
         var code = Unique("pos");
         var id = await Sync("Position:Sync", new AddPositionRequest { TenantId = 1300000000001, Name = code, Code = code }, 3);
         Assert.Equal(code, (await Row<Position>(p => p.Id == id)).Name);
         Assert.Equal(id, await Sync("Position:Sync", new AddPositionRequest { TenantId = 1300000000001, Name = code + "-2", Code = code }, 3));
         await Row<Position>(p => p.Id == id, p => p.Name == code + "-2");
+        Assert.Equal(id, await Sync("Position:Sync", new AddPositionRequest { TenantId = 1300000000001, Name = code + "-2", Remark = "by name" }, 3));
+        await Row<Position>(p => p.Id == id, p => p.Remark == "by name");
     }
 
     [Fact]

@@ -73,7 +73,7 @@ public class OrganizationAndPositionTests(UserCenterApp app)
     }
 
     [Fact]
-    public async Task UpdateRefusesOwnNodeOrDescendantAsParent()
+    public async Task UpdateRefusesOwnNodeDescendantOrOutOfScopeParent()
     {
         var p = U();
         var r = await Add(p + "r"); var a = await Add(p + "a", r); var c = await Add(p + "c", a);
@@ -81,6 +81,10 @@ public class OrganizationAndPositionTests(UserCenterApp app)
         Assert.Equal("D1015", (await _su.Post("/api/organization/update", new { id = a, parentId = c, name = p + "a", code = p + "a" })).Code());
         Assert.True((await _su.Post("/api/organization/update", new { id = c, parentId = r, name = p + "c2", code = p + "c" })).GetBoolean());
         Assert.Equal([(p + "r", false, 0), (p + "a", false, 1), (p + "c2", false, 1)], Flat(await _su.Get($"/api/organization/list?id={r}")));
+        // a user whose scope holds a but not its parent may rename a, not move it elsewhere
+        var user = As(Id(), a);
+        Assert.True((await user.Post("/api/organization/update", new { id = a, parentId = r, name = p + "a1", code = p + "a" })).GetBoolean());
+        Assert.Equal("D2003", (await user.Post("/api/organization/update", new { id = a, parentId = c, name = p + "a1", code = p + "a" })).Code());
     }
 
     [Fact]

@@ -97,6 +97,8 @@ public class PatientTests(UserCenterApp app)
         p = await Get($"id={id}");
         Assert.Equal(("StB" + Tag, 1), (p.GetProperty("name").GetString(), p.GetProperty("gender").GetInt32()));
         Assert.Equal([id], Ids(await _client.Post("/api/patient/list", new { cardType = 0, idCardNum = card })));
+        var row = app.Db.Queryable<Patient>().Where(x => x.Id == id).ToList().Single();
+        Assert.True(System.ComponentModel.DataAnnotations.Validator.TryValidateObject(row, new(row), null, true));
     }
 
     [Fact]

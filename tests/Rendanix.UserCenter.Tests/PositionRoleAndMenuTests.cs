@@ -63,6 +63,12 @@ public class PositionRoleAndMenuTests(UserCenterApp app)
         Cache.Set($"sys_user_button:{uid}:web", new List<string> { "a:b" });
         Assert.True((await Set(org.Id, pos.Id, r2, r3)).GetBoolean());
         Assert.False(Cache.ExistKey($"sys_user_button:{uid}:web"));
+        var (emptied, emptiedPos) = (Org(), Pos());
+        Ins(new UserExtOrganization { UserId = uid, OrgId = emptied.Id, PositionId = emptiedPos.Id });
+        Assert.True((await Set(emptied.Id, emptiedPos.Id, r1)).GetBoolean());
+        Cache.Set($"sys_user_button:{uid}:web", new List<string> { "a:b" });
+        Assert.True((await Set(emptied.Id, emptiedPos.Id)).GetBoolean());
+        Assert.False(Cache.ExistKey($"sys_user_button:{uid}:web"));
 
         Assert.Equal(new[] { r2, r3 }, Ids(await _c.Get($"/api/position-role/list?name={pos.Name}"), "roleId"));
         Assert.Equal(new[] { r2, r3 }, Ids(await _c.Get($"/api/position-role/list?code={pos.Code.ToUpper()}"), "roleId"));

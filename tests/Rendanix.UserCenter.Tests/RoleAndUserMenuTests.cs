@@ -59,19 +59,19 @@ public class RoleAndUserMenuTests(UserCenterApp app)
     }
 
     [Fact]
-    public async Task AddGrantsTheMenusBelowTheTopLevelAndNeedsMenus()
+    public async Task AddGrantsTheMenusBelowTheTopLevel()
     {
         var name = "add" + Tag();
         var top = Menu();
         var child = Menu(top);
         Assert.True((await _client.Post("/api/role/add", new { name, code = name, menuIds = new[] { top, child } })).GetBoolean());
         Assert.Equal([child], await OwnMenus(Db.Queryable<Role>().Where(r => r.Name == name).ToList().Single().Id));
-        Assert.False((await _client.Post("/api/role/add", new { name = "add" + Tag(), code = "none" })).GetBoolean());
+        Assert.True((await _client.Post("/api/role/add", new { name = "add" + Tag(), code = "none" })).GetBoolean());
         Assert.Equal("D9000", (await _client.Post("/api/role/add", new { name, code = name, menuIds = new[] { child } })).Code());
     }
 
     [Fact]
-    public async Task UpdateChangesTheRoleAndReplacesItsMenusButNotItsDataScope()
+    public async Task UpdateChangesTheRoleAndReplacesOrClearsItsMenusButNotItsDataScope()
     {
         var name = "upd" + Tag();
         var id = await AddRole(name, ChildMenu());
@@ -81,6 +81,8 @@ public class RoleAndUserMenuTests(UserCenterApp app)
         var role = Role(id);
         Assert.Equal((name + "x", 7, DataScope.ORG), (role.Name, role.OrderNo, role.DataScope));
         Assert.Equal([menu], await OwnMenus(id));
+        Assert.True((await _client.Post("/api/role/update", new { id, name = name + "x", code = name, menuIds = Array.Empty<long>() })).GetBoolean());
+        Assert.Empty(await OwnMenus(id));
     }
 
     [Fact]

@@ -81,11 +81,14 @@ public class TenantTests(UserCenterApp app)
     }
 
     [Fact]
-    public async Task SetStatusChecksTenantAndStatus()
+    public async Task SetStatusChecksTenantAndStatusAndRefreshesTheOptions()
     {
         long id = L(await Add(), "id");
+        Assert.Equal(1, (await _client.Get($"/api/tenant/options?id={id}")).GetArrayLength());
         Assert.True((await SetStatus(id, 2)).GetBoolean());
         Assert.Equal(2, (await _client.Get($"/api/tenant/get?id={id}")).GetProperty("status").GetInt32());
+        Assert.Equal(0, (await _client.Get($"/api/tenant/options?id={id}")).GetArrayLength());
+        Assert.True(((Rendanix.DataSync.Client.TenantClient)app.Services.GetRequiredService<Rendanix.DataSync.Client.ITenantClient>()).Tenants[id].Disabled);
         Assert.Equal("T0047", (await SetStatus(id, 9)).Code());
         Assert.Equal("S0118", (await SetStatus(-1, 1)).Code());
         await Db.Updateable<Tenant>().SetColumns(x => x.ConfigId == "1300000000001").Where(x => x.Id == id).ExecuteCommandAsync();

@@ -1,4 +1,5 @@
 using System.Security.Claims;
+using System.ComponentModel.DataAnnotations;
 using System.Text.Json;
 using Furion.DataEncryption;
 using Microsoft.AspNetCore.Http;
@@ -54,7 +55,9 @@ public class UserTests(UserCenterApp app)
     {
         var org = Org();
         var (id, account) = await Add(roles: [11, 12], extOrgs: [org]);
-        Assert.Equal(MD5Encryption.Encrypt("123456"), Row(id).Password);
+        var row = Row(id);
+        Assert.Equal(MD5Encryption.Encrypt("123456"), row.Password);
+        Assert.True(Validator.TryValidateObject(row, new ValidationContext(row), null, true));
         Assert.Equal(new long[] { 11, 12 }, Ids(await _client.Get($"/api/user/own-roles?userId={id}")));
         Assert.Equal(org, (await _client.Get($"/api/user/own-ext-orgs?userId={id}"))[0].GetProperty("orgId").GetInt64());
         Assert.Equal("D1018", (await _client.Post("/api/user/add", new { tenantId = Tenant, account })).Code());
@@ -108,6 +111,8 @@ public class UserTests(UserCenterApp app)
         Assert.Equal(new[] { a.Id, b.Id }, await Page($"orgId={top}"));
         Assert.Equal(new[] { b.Id }, await Page($"orgId={child}"));
         Assert.Equal(new[] { a.Id }, await Page($"phone={Row(a.Id).Phone}"));
+        var withoutExtOrgs = (await _client.Get($"/api/user/page?filter={name}&phone={Row(a.Id).Phone}")).GetProperty("items")[0];
+        Assert.Equal(JsonValueKind.Null, withoutExtOrgs.GetProperty("extOrgNames").ValueKind);
         Assert.Empty(await Page("status=2"));
         Assert.Empty(await Page($"beginDate={DateTime.Now.AddDays(1):yyyy-MM-dd}"));
         Assert.Equal(3, (await Page($"endDate={DateTime.Now.AddDays(1):yyyy-MM-dd}")).Length);
@@ -159,12 +164,21 @@ public class UserTests(UserCenterApp app)
     }
 
     [Fact]
-    public async Task GrantRoleReplacesTheRoles()
+    public async Task GrantRoleReplacesTheRolesAndEmptyingRolesOrExtOrgsClearsTheButtonCache()
     {
-        var (id, _) = await Add(roles: [41]);
+        long org = Org(), ext = Org();
+        var (id, _) = await Add(orgId: org, roles: [41], extOrgs: [ext]);
         Assert.True((await _client.Post("/api/user/grant-role", new { userId = id, roleIds = new[] { 42, 43 } })).GetBoolean());
         Assert.Equal(new long[] { 42, 43 }, Ids(await _client.Get($"/api/user/own-roles?userId={id}")));
-        Assert.Equal(JsonValueKind.Array, (await _client.Get($"/api/user/own-organizations?userId={id}")).ValueKind);
+        Assert.Equal(new[] { org, ext }.Order(), Ids(await _client.Get($"/api/user/own-organizations?userId={id}")));
+        var key = $"sys_user_button:{id}:web";
+        Cache.Set(key, new List<string> { "a:b" });
+        Assert.True((await _client.Post("/api/user/grant-role", new { userId = id, roleIds = Array.Empty<long>() })).GetBoolean());
+        Assert.Empty(Ids(await _client.Get($"/api/user/own-roles?userId={id}")));
+        Assert.False(Cache.ExistKey(key));
+        Cache.Set(key, new List<string> { "a:b" });
+        Assert.True(await app.Service(sp => sp.GetRequiredService<UserExtOrganizationService>()).UpdateUserExtOrgAsync(id, []));
+        Assert.False(Cache.ExistKey(key));
     }
 
     [Fact]
