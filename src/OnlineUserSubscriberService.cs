@@ -11,7 +11,7 @@ namespace Rendanix.UserCenter;
 /// <summary>
 /// 在线用户订阅服务
 /// </summary>
-public class OnlineUserSubscriberServicee : BaseEventSubscriber, IEventSubscriber, ISingleton
+public class OnlineUserSubscriberService : BaseEventSubscriber, IEventSubscriber, ISingleton
 {
     /// <summary>
     /// The three handlers pass methods of this field to ExecuteAsync: ForceOffline expects a long
@@ -23,7 +23,7 @@ public class OnlineUserSubscriberServicee : BaseEventSubscriber, IEventSubscribe
     /// 在线用户订阅服务
     /// </summary>
     /// <param name="scopeFactory"></param>
-    public OnlineUserSubscriberServicee(IServiceScopeFactory scopeFactory) : base(scopeFactory)
+    public OnlineUserSubscriberService(IServiceScopeFactory scopeFactory) : base(scopeFactory)
     {
         // Resolved once here and kept, so every event this singleton receives goes to this one
         // service instance for the subscriber's whole lifetime; any per-request state in the
