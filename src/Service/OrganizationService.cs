@@ -125,19 +125,19 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
         else
         {
             var userOrg = await _userRepository.GetByIdAsync(_userManager.UserId,cancellationToken);
-            var orgList1 = await _userExtOrgService.GetUserExtOrgsAsync(_userManager.UserId, cancellationToken);
-            orgIds = orgList1.Select(o=>o.OrgId).Union(new List<long>() { userOrg.OrgId});
+            var extOrgs = await _userExtOrgService.GetUserExtOrgsAsync(_userManager.UserId, cancellationToken);
+            orgIds = extOrgs.Select(o=>o.OrgId).Union(new List<long>() { userOrg.OrgId});
             orgTree = await q.ToTreeAsync(u => u.Children, u => u.ParentId, 0, orgIds.Select(d => (object)d).ToArray());
         }
 
         if (orgTree.HasVal())
         {
-            var userOrgIds = await _positionRoleRepository.AsQueryable().Select(x => x.OrgId).Distinct().ToListAsync(cancellationToken);
+            var positionRoleOrgIds = await _positionRoleRepository.AsQueryable().Select(x => x.OrgId).Distinct().ToListAsync(cancellationToken);
             if (orgTree.HasVal() && orgTree.Count() == 1 && orgTree.FirstOrDefault().ParentId == 0)
             {
                 orgTree = orgTree.FirstOrDefault().Children;
             }
-            result = HandlerOwnOrgTree(orgTree, orgIds, userOrgIds);
+            result = HandlerOwnOrgTree(orgTree, orgIds, positionRoleOrgIds);
         }
         return result;
     }
@@ -158,7 +158,7 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
 
         return result;
     }
-    private IEnumerable<OrganizationItem> HandlerOwnOrgTree(IEnumerable<Organization> orgTree, IEnumerable<long> userOrgIdList, IEnumerable<long> userOrgIds)
+    private IEnumerable<OrganizationItem> HandlerOwnOrgTree(IEnumerable<Organization> orgTree, IEnumerable<long> userOrgIdList, IEnumerable<long> positionRoleOrgIds)
     {
         IList<OrganizationItem> result = null;
         if (orgTree.HasVal())
@@ -172,10 +172,10 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
                     Code = u.Code,
                     Name = u.Name,
                     ParentId = u.ParentId,
-                    Children = HandlerOwnOrgTree(u.Children, userOrgIdList, userOrgIds),
-                    Disabled = userOrgIdList != null && !userOrgIdList.Contains(u.Id) || userOrgIds != null && !userOrgIds.Contains(u.Id)
+                    Children = HandlerOwnOrgTree(u.Children, userOrgIdList, positionRoleOrgIds),
+                    Disabled = userOrgIdList != null && !userOrgIdList.Contains(u.Id) || positionRoleOrgIds != null && !positionRoleOrgIds.Contains(u.Id)
                 };
-                item.HasOwn = (userOrgIds==null || userOrgIds.Contains(u.Id)) || (item.Children != null && item.Children.Any(c => c.HasOwn));
+                item.HasOwn = (positionRoleOrgIds==null || positionRoleOrgIds.Contains(u.Id)) || (item.Children != null && item.Children.Any(c => c.HasOwn));
 
                 if (item.HasOwn)
                 {
@@ -406,13 +406,13 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
         var orgIdList = _cacheService.Get<List<long>>($"sys_user_org:{userId}");
         if (!orgIdList.HasVal())
         {
-            var orgList0 = await _repository.AsQueryable()
+            var createdOrgIds = await _repository.AsQueryable()
             .Where(u => u.CreateBy == userId)
             .Select(u => u.Id)
             .ToListAsync(cancellationToken);
-            var orgList1 = await _userExtOrgService.GetUserExtOrgsAsync(userId, cancellationToken);
-            var orgList2 = await GetUserRoleOrgIdsAsync(userId, cancellationToken);
-            orgIdList = orgList1.Select(u => u.OrgId).Union(orgList2).Union(orgList0).ToList();
+            var extOrgs = await _userExtOrgService.GetUserExtOrgsAsync(userId, cancellationToken);
+            var roleOrgIds = await GetUserRoleOrgIdsAsync(userId, cancellationToken);
+            orgIdList = extOrgs.Select(u => u.OrgId).Union(roleOrgIds).Union(createdOrgIds).ToList();
             if (!orgIdList.Contains(_userManager.OrgId)) {
                 orgIdList.Add(_userManager.OrgId);
             }
@@ -615,9 +615,9 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
         var dataScopeOrgIdList = new List<long>();
         if (roles.HasVal())
         {
-            var hashSet = roles.ToList();
+            var roleList = roles.ToList();
 
-            foreach (var u in hashSet)
+            foreach (var u in roleList)
             {
                 if (u.DataScope == DataScope.CUSTOM)
                 {

@@ -292,11 +292,11 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
         IEnumerable<long> RoleIds = Array.Empty<long>();
 
         // The user repository is resolved per call instead of being injected.
-        var _sqlsugarRepository = _serviceProvider.GetRequiredService<ISqlSugarRepository<DataEntity.User>>();
-        var nowuser = await _sqlsugarRepository.AsQueryable().Where(x => x.Id == _userManager.UserId).Select(x => new { x.OrgId, x.PositionId }).FirstAsync(cancellationToken);
+        var userRepository = _serviceProvider.GetRequiredService<ISqlSugarRepository<DataEntity.User>>();
+        var currentUser = await userRepository.AsQueryable().Where(x => x.Id == _userManager.UserId).Select(x => new { x.OrgId, x.PositionId }).FirstAsync(cancellationToken);
 
         // A user id with no user row returns an empty list instead of failing.
-        if (nowuser.HasVal())
+        if (currentUser.HasVal())
         {
             var query = _repository.AsQueryable();
 

@@ -27,20 +27,20 @@ namespace Rendanix.UserCenter.Service;
 /// <param name="userManager">当前登录用户管理器</param>
 /// <param name="repository">职位仓储实例</param>
 /// <param name="userRepository">用户仓储实例</param>
-/// <param name="service">用户扩展-岗位服务</param>
+/// <param name="userExtOrgService">用户扩展-岗位服务</param>
 [ApiDescriptionSettings("UserCenter", Module = "user", Order = 460)]
 public class PositionService(
     IServiceProvider serviceProvider,
     IUserManager userManager,
     ISqlSugarRepository<Position> repository,
     ISqlSugarRepository<User> userRepository,
-    UserExtOrganizationService service)
+    UserExtOrganizationService userExtOrgService)
     : IDynamicApiController, IPositionService, ITransient
 {
     private readonly IUserManager _userManager = userManager;
     private readonly ISqlSugarRepository<Position> _repository = repository;
     private readonly ISqlSugarRepository<User> _userRepository = userRepository;
-    private readonly UserExtOrganizationService _service = service;
+    private readonly UserExtOrganizationService _userExtOrgService = userExtOrgService;
     private readonly IServiceProvider _serviceProvider = serviceProvider;
 
     /// <summary>
@@ -227,7 +227,7 @@ public class PositionService(
         }
 
         //职位关联用户时不能删除
-        var hasExtPosEmp = await _service.HasUserPositionAsync(request.Id, cancellationToken);
+        var hasExtPosEmp = await _userExtOrgService.HasUserPositionAsync(request.Id, cancellationToken);
         // Positions linked through the user extension service block deletion with the same error
         // code as direct holders.
         if (hasExtPosEmp)

@@ -144,8 +144,8 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
     [DisplayName("删除角色")]
     public async Task<bool> DeleteRoleAsync(DeleteRequest request, CancellationToken cancellationToken = default)
     {
-        var Role = await _repository.GetFirstAsync(u => u.Id == request.Id, cancellationToken) ?? throw Oops.Oh(ErrorCode.D5000);
-        if (Role.Code == "sys_admin")
+        var role = await _repository.GetFirstAsync(u => u.Id == request.Id, cancellationToken) ?? throw Oops.Oh(ErrorCode.D5000);
+        if (role.Code == "sys_admin")
         {
             throw Oops.Oh(ErrorCode.D5002);
         }
@@ -154,10 +154,10 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
         {
             throw Oops.Oh(ErrorCode.D5008);
         }
-        var result = await _repository.DeleteAsync(Role, cancellationToken);
-        if (result) result = await _roleOrganizationService.DeleteRoleOrgByRoleIdAsync(Role.Id, cancellationToken);
-        if (result) result = await _userRoleService.DeleteUserRoleByRoleIdAsync(Role.Id, cancellationToken);
-        if (result) result = await _roleMenuService.DeleteRoleMenuByRoleIdAsync(Role.Id, cancellationToken);
+        var result = await _repository.DeleteAsync(role, cancellationToken);
+        if (result) result = await _roleOrganizationService.DeleteRoleOrgByRoleIdAsync(role.Id, cancellationToken);
+        if (result) result = await _userRoleService.DeleteUserRoleByRoleIdAsync(role.Id, cancellationToken);
+        if (result) result = await _roleMenuService.DeleteRoleMenuByRoleIdAsync(role.Id, cancellationToken);
         return result;
     }
 
@@ -206,8 +206,8 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
                     {
                         throw Oops.Oh(ErrorCode.D5014);
                     }
-                    var isExitsAll = grantOrgIdList.All(u => orgIdList.Any(c => c == u));
-                    if (!isExitsAll)
+                    var isExistAll = grantOrgIdList.All(u => orgIdList.Any(c => c == u));
+                    if (!isExistAll)
                     {
                         throw Oops.Oh(ErrorCode.D5014);
                     }

@@ -801,7 +801,7 @@ public class TenantService : ITenantService
                 var dbOption = App.GetOptions<DbConnectionOptions>();
                 // EnableUnderLine is copied from the configured connection whose ConfigId is
                 // 1300000000001. First throws if no such entry is configured.
-                var dbOption2 = dbOption.ConnectionConfigs.First(u => ((object)u.ConfigId).ToString() == "1300000000001");
+                var mainDbOption = dbOption.ConnectionConfigs.First(u => ((object)u.ConfigId).ToString() == "1300000000001");
                 DbConnectionConfig conf = new()
                 {
                     ConfigId = tenant.Id.ToString(),
@@ -811,7 +811,7 @@ public class TenantService : ITenantService
                     //数据库设置
                     DbSettings = new DbSettings()
                     {
-                        EnableUnderLine = dbOption2.DbSettings.EnableUnderLine
+                        EnableUnderLine = mainDbOption.DbSettings.EnableUnderLine
                     },
                     SlaveConnectionConfigs = JSON.IsValid(tenant.SlaveConnections) ? JSON.Deserialize<List<SlaveConnectionConfig>>(tenant.SlaveConnections) : null,
                 };
@@ -820,13 +820,13 @@ public class TenantService : ITenantService
                 // The connection must be added before its scope can be fetched. SetDbConfig and
                 // SetDbAop then apply the slave connections and the console SQL logging to the new
                 // scope.
-                var scopeProdiver = db.GetConnectionScope(tenant.Id.ToString());
+                var scopeProvider = db.GetConnectionScope(tenant.Id.ToString());
                 //初始化租户从库连接
                 conf.SetDbConfig();
                 //记录 SQL 日志
-                scopeProdiver.SetDbAop(dbOption.EnableConsoleSql);
+                scopeProvider.SetDbAop(dbOption.EnableConsoleSql);
 
-                return scopeProdiver;
+                return scopeProvider;
             }
         }
     }

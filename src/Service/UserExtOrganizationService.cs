@@ -314,11 +314,11 @@ public class UserExtOrganizationService: IUserExtOrganizationService
             return await SetDirectAsync(request, cancellationToken);
         }
 
-        var  userEntity = request.Adapt<UserExtOrganization>();
-        bool result     = false;
-        if (userEntity.HasVal())
+        var  entity = request.Adapt<UserExtOrganization>();
+        bool result = false;
+        if (entity.HasVal())
         {
-            result = await _repository.AsUpdateable(userEntity)
+            result = await _repository.AsUpdateable(entity)
                                       .IgnoreColumns(ignoreAllNullColumns: true)
                                       .ExecuteCommandAsync(cancellationToken) > 0;
         }

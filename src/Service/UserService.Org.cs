@@ -80,7 +80,7 @@ public partial class UserService
                                 })
                                .Mapper((it, cache) =>
                                {
-                                   var users = cache.Get(list =>
+                                   var extOrgRows = cache.Get(list =>
                                    {
                                        var ids = list.Select(x => x.Id).ToList();
                                        using var repository = App.GetService<SqlSugarRepository<UserExtOrganization>>();
@@ -93,7 +93,7 @@ public partial class UserService
                                        }).ToList();
                                    });
 
-                                   var extOrgs = users.Where(u => u.UserId == it.Id);
+                                   var extOrgs = extOrgRows.Where(u => u.UserId == it.Id);
                                    it.ExtOrgNames = extOrgs.HasVal() ? string.Join(",", extOrgs.Select(u => u.OrgName)) : null;
                                })
                                 .ToPagedListAsync(request.PageIndex, request.PageSize, cancellationToken);
