@@ -388,7 +388,7 @@ public class MenuService : IDynamicApiController, IMenuService, ITransient
         const string prefixKey = "sys_user_button:";
         // The interpolation yields "sys_user_button:0". Keeping the shared prefix lets
         // DeleteMenuCache clear this entry too.
-        var cacheKey = $"{prefixKey}{0}";
+        var cacheKey = $"{prefixKey}0";
 //从缓存获取用户按钮编码列表
         var permissions = _cacheService.Get<List<string>>(cacheKey);
         // An empty cached list counts as a miss, so while no buttons exist the query runs on every
@@ -439,8 +439,7 @@ public class MenuService : IDynamicApiController, IMenuService, ITransient
     {
         get
         {
-            StringValues value=string.Empty;
-            if (App.HttpContext.Request.Headers.TryGetValue("AppType",out value))
+            if (App.HttpContext.Request.Headers.TryGetValue("AppType",out var value))
             {
                 // If several header values are sent, the StringValues conversion joins them with
                 // commas.

@@ -239,9 +239,8 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
             DeleteAllUserOrgCache(0, 0);
         }
 
-        var result = false;
         var org = request.Adapt<Organization>();
-        result = await _repository.InsertAsync(org, cancellationToken);
+        var result = await _repository.InsertAsync(org, cancellationToken);
         if (result)
         {
             RemoveOptionsCache(org.TenantId);
@@ -633,7 +632,7 @@ public class OrganizationService : IDynamicApiController, IOrganizationService
             }
         }
         // 缓存权限最大范围使用
-        _cacheService.Set($"sys_role_maxDataScope:{_userManager.UserId.ToString()}", strongerDataScopeType, TimeSpan.FromDays(7));
+        _cacheService.Set($"sys_role_maxDataScope:{_userManager.UserId}", strongerDataScopeType, TimeSpan.FromDays(7));
 
         var roleOrgIdList = await _roleOrganizationService.GetRoleOrgIdsAsync(customDataScopeRoleIdList, token);
         return roleOrgIdList.Union(dataScopeOrgIdList).ToList();

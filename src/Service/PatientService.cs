@@ -194,8 +194,7 @@ public class PatientService : IPatientService
         else
         {
             // The new key from AddAsync is dropped here; callers only learn success or failure.
-            var addResult = await AddAsync(request, cancellationToken); // 新增
-            result = addResult.Item1;
+            result = (await AddAsync(request, cancellationToken)).Item1; // 新增
         }
 
         return result;
@@ -392,12 +391,8 @@ public class PatientService : IPatientService
                 request.Data.Id = request.BusinessId;
             }
 
-            // isGetId starts as null on every call, so the card lookup below always runs when a
-            // card number is present.
-            bool? isGetId = null;
-
             // 按证件类型和证件号查找已有病人 Id
-            if (!(isGetId == true) && request.Data.IdCardNum.HasVal() &&
+            if (request.Data.IdCardNum.HasVal() &&
                 await _repository.IsAnyAsync(x => (x.CardType == request.Data.CardType && x.IdCardNum == request.Data.IdCardNum), cancellationToken))
             {
                 // A record matching the card type and number takes over the Id, replacing any
@@ -409,7 +404,6 @@ public class PatientService : IPatientService
                 if (request.Data.Id > 0)
                 {
                     request.BusinessId = request.Data.Id;
-                    isGetId = true;
                 }
             }
 

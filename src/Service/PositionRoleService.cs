@@ -182,8 +182,7 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
         if (positionRoles.HasVal())
         {
             var orgtreeList = await _organizationService.GetListAsync(request, cancellationToken);
-            IEnumerable<OrganizationPositionItem>? orgTree = HandlerOrgTree(orgtreeList, positionRoles);
-            return orgTree;
+            return HandlerOrgTree(orgtreeList, positionRoles);
         }
 
         return default;
@@ -261,9 +260,7 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
     public virtual async Task<bool> DeleteAsync([FromQuery] KeyPositionRoleRequest request, CancellationToken cancellationToken = default)
     {
         await ClearPermsCacheAsync(request, cancellationToken);
-        var result = await _repository.DeleteAsync(x => x.OrgId == request.OrgId && x.PositionId == request.PositionId, cancellationToken);
-
-        return result;
+        return await _repository.DeleteAsync(x => x.OrgId == request.OrgId && x.PositionId == request.PositionId, cancellationToken);
     }
 
     /// <summary>
@@ -289,7 +286,7 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
     /// <returns></returns>
     public async Task<IEnumerable<long>> GetCurrentOrgOwnRoleIdsAsync(CancellationToken cancellationToken = default)
     {
-        IEnumerable<long> RoleIds = Array.Empty<long>();
+        IEnumerable<long> roleIds = Array.Empty<long>();
 
         // The user repository is resolved per call instead of being injected.
         var userRepository = _serviceProvider.GetRequiredService<ISqlSugarRepository<DataEntity.User>>();
@@ -298,22 +295,18 @@ public class PositionRoleService : IDynamicApiController, ITransient, IPrivateDe
         // A user id with no user row returns an empty list instead of failing.
         if (currentUser.HasVal())
         {
-            var query = _repository.AsQueryable();
-
             // Roles come from the current user's own organization and position and from any extra
             // organization memberships. With a positive current organization id the result is
             // limited to that organization, otherwise to the user's home organization.
-            var roleIds = await query.LeftJoin<DataEntity.User>((pr, u) => u.Id == _userManager.UserId)
+            roleIds = await _repository.AsQueryable().LeftJoin<DataEntity.User>((pr, u) => u.Id == _userManager.UserId)
                            .LeftJoin<UserExtOrganization>((pr, u, ueo) => u.Id == ueo.UserId && pr.OrgId == ueo.OrgId && pr.PositionId == ueo.PositionId)
                            .Where((pr, u, ueo) => u.Id == _userManager.UserId && ((pr.OrgId == u.OrgId && pr.PositionId == u.PositionId) || ueo.UserId == u.Id))
                            .WhereIF((_userManager.OrgId > 0), (pr, u, ueo) => pr.OrgId == _userManager.OrgId)
                            .WhereIF((_userManager.OrgId <= 0), (pr, u, ueo) => pr.OrgId == u.OrgId)
                            .Select((pr, u, ueo) => pr.RoleId).Distinct().ToListAsync(cancellationToken);
-
-            RoleIds = roleIds;
         }
 
-        return RoleIds;
+        return roleIds;
     }
 
     #region Private Method

@@ -90,7 +90,7 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
         }
 
         var role = request?.Adapt<Role>();
-        var result = await _repository.AsInsertable(role).ExecuteCommandAsync(cancellationToken) > 0;
+        await _repository.AsInsertable(role).ExecuteCommandAsync(cancellationToken);
         request.Id = role.Id;
         return await UpdateRoleMenuAsync(request, cancellationToken);
     }
@@ -229,8 +229,7 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
     [DisplayName("根据角色Id获取菜单Id集合")]
     public async Task<IEnumerable<long>> GetOwnMenusAsync([FromQuery] GetRoleRequest request, CancellationToken cancellationToken = default)
     {
-        var ids = (await _roleMenuService.GetRoleMenuIdsAsync(new List<long> { request.Id }, cancellationToken));
-        return ids;
+        return await _roleMenuService.GetRoleMenuIdsAsync(new List<long> { request.Id }, cancellationToken);
     }
 
     /// <summary>
@@ -242,8 +241,7 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
     [DisplayName("根据角色Id获取机构Id集合")]
     public async Task<IEnumerable<long>> GetOwnOrgList([FromQuery] GetRoleRequest request, CancellationToken cancellationToken = default)
     {
-        var ids = await _roleOrganizationService.GetRoleOrgIdsAsync(new List<long> { request.Id }, cancellationToken);
-        return ids;
+        return await _roleOrganizationService.GetRoleOrgIdsAsync(new List<long> { request.Id }, cancellationToken);
     }
 
     /// <summary>
@@ -259,7 +257,7 @@ public class RoleService : IDynamicApiController, ITransient, IPrivateDependency
         {
             throw Oops.Oh(ErrorCode.D5020);
         }
-        return await _repository.AsUpdateable().SetColumns(u => (int)u.Status == (int)request.Status).Where(u => u.Id == request.Id).ExecuteCommandAsync(cancellationToken) > 0;
+        return await _repository.AsUpdateable().SetColumns(u => u.Status == request.Status).Where(u => u.Id == request.Id).ExecuteCommandAsync(cancellationToken) > 0;
     }
 
 }

@@ -97,7 +97,7 @@ public class TenantService : ITenantService
             .ClearFilter()
             .WhereIF(!string.IsNullOrWhiteSpace(request.Phone), (u, a) => a.Phone != null && a.Phone.Trim().Contains(request.Phone.Trim()))
             .WhereIF(!string.IsNullOrWhiteSpace(request.Name), (u, a, b) => b.Name != null && b.Name.Trim().Contains(request.Name.Trim()))
-            .WhereIF(request.InstitutionalTerritory != InstitutionalTerritory.None, u => (InstitutionalTerritory)u.InstitutionalTerritory == request.InstitutionalTerritory)
+            .WhereIF(request.InstitutionalTerritory != InstitutionalTerritory.None, u => u.InstitutionalTerritory == request.InstitutionalTerritory)
             .WhereIF(request.Level != HospitalLevel.None, (u, a, b) => b.Level == request.Level)
             .OrderBy(u => u.OrderNo, OrderByType.Asc)
             .Select((u, a, b) => new TenantResponse
@@ -719,12 +719,7 @@ public class TenantService : ITenantService
         //最简单的删除 同步 处理
         if (request.IsDeleted && request.BusinessId > 0)
         {
-            DeleteRequest delReq = new DeleteRequest()
-            {
-                Id = request.BusinessId
-            };
-
-            result = await DeleteTenantAsync(delReq, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+            result = await DeleteTenantAsync(new DeleteRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
         else if (request.Data.HasVal())
         {
@@ -801,7 +796,7 @@ public class TenantService : ITenantService
                 var dbOption = App.GetOptions<DbConnectionOptions>();
                 // EnableUnderLine is copied from the configured connection whose ConfigId is
                 // 1300000000001. First throws if no such entry is configured.
-                var mainDbOption = dbOption.ConnectionConfigs.First(u => ((object)u.ConfigId).ToString() == "1300000000001");
+                var mainDbOption = dbOption.ConnectionConfigs.First(u => u.ConfigId.ToString() == "1300000000001");
                 DbConnectionConfig conf = new()
                 {
                     ConfigId = tenant.Id.ToString(),

@@ -341,7 +341,7 @@ public class UserExtOrganizationService: IUserExtOrganizationService
     private async Task<bool> SetDirectAsync(SetUserExtOrganizationRequest request, CancellationToken cancellationToken = default)
     {
         var userRepository = _serviceProvider.GetRequiredService<ISqlSugarRepository<User>>();
-        var result = await userRepository.AsUpdateable()
+        return await userRepository.AsUpdateable()
                                          .SetColumns(it => it.OrgId == request.OrgId)
                                          .SetColumns(it => it.PositionId == request.PositionId)
                                          .SetColumns(it => it.JobNum == request.JobNum)
@@ -349,6 +349,5 @@ public class UserExtOrganizationService: IUserExtOrganizationService
                                          .SetColumns(it => it.JoinDate == request.JoinDate)
                                          .Where(it => it.Id == request.UserId)
                                          .ExecuteCommandHasChangeAsync(cancellationToken);
-        return result;
     }
 }

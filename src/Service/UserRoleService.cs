@@ -69,7 +69,7 @@ namespace Rendanix.UserCenter.Service
         {
             var list = await _repository.AsQueryable().Includes(u => u.Role).Where(u => u.UserId == userId).ToListAsync(token);
             // Links whose role did not load are dropped, so the result never holds null.
-            return list.Where(u => u.Role != null).Select(u => u.Role).ToList()!;
+            return list.Where(u => u.Role != null).Select(u => u.Role).ToList();
         }
         public async Task<IEnumerable<long>> GetUserRoleIdsAsync(long userId, CancellationToken token = default)
         {

@@ -21,7 +21,6 @@ public partial class UserService
     public virtual async Task<IPagedList<UserResponse>> GetPageAsync([FromQuery] PageUserRequest request, CancellationToken cancellationToken = default)
     {
         var userOrgIdList = new List<long>();
-        var orgList = new List<long>();
         if (request?.OrgId > 0)
         {
             userOrgIdList.AddRange(await _organizationService.GetChildIdsWithSelfByIdAsync(request.OrgId, cancellationToken));
@@ -43,7 +42,6 @@ public partial class UserService
                                 .WhereIF(request != null && request.Status.HasVal(), u => u.Status.Equals(request.Status))
                                 .WhereIF(userOrgIdList.HasVal(), u => userOrgIdList.Contains(u.OrgId))
                                 .Where(u => (request.BeginDate == null || u.CreateTime >= request.BeginDate) && (request.EndDate == null || u.CreateTime <= request.EndDate))
-                                .WhereIF(orgList.HasVal(), u => orgList.Contains(u.OrgId))
                                 .Select((u, o, p, eo) => new UserResponse
                                 {
                                     Id = u.Id,

@@ -377,11 +377,10 @@ public partial class UserService
                 var isExistAccount = request.Data.TenantId > 0 && request.Data.Account.HasVal() && await _repository.IsAnyAsync(x => x.TenantId == request.Data.TenantId && x.Account == request.Data.Account, default);
                 if (isExistAccount)
                 {
-                    var id = await _repository.AsQueryable()
+                    request.Data.Id = await _repository.AsQueryable()
                                        .Where(x => x.TenantId == request.Data.TenantId && x.Account == request.Data.Account)
                                        .Select(x => x.Id)
                                        .FirstAsync(cancellationToken);
-                    request.Data.Id = id;
                     request.BusinessId = request.Data.Id;
                     result = await UpdateAsync(request.Data.Adapt<UpdateUserRequest>(), cancellationToken) ?
                                 SyncResult.Success(request.TableName, request.Id, request.BusinessId) :
