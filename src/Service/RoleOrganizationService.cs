@@ -28,9 +28,9 @@ public class RoleOrganizationService(
         // 先删除角色现有机构授权
         var result = await _repository.DeleteAsync(u => u.RoleId == request.Id, token);
 
-        // New rows are added only when the delete reported success and DataScope is 5. Any other
-        // scope just clears the role's organizations.
-        if (result && request.DataScope == 5) // 勾选自定义数据范围才批量添加
+        // New rows are added only when the delete reported success and DataScope is UserDefine.
+        // Any other scope just clears the role's organizations.
+        if (result && request.DataScope == (int)DataScope.UserDefine) // 勾选自定义数据范围才批量添加
         {
             // 创建新的机构授权记录
             var roleOrgs = request.OrgIds.Select(u => new RoleOrganization()
@@ -43,8 +43,8 @@ public class RoleOrganizationService(
             result &= await _repository.InsertAsync(roleOrgs, token);
         }
 
-        // This is true only when the delete succeeded and, for scope 5, the insert succeeded as
-        // well.
+        // This is true only when the delete succeeded and, for a UserDefine scope, the insert
+        // succeeded as well.
         return result;
     }
 

@@ -193,8 +193,8 @@ public class TenantService : ITenantService
     {
         var tenant = await _repository.GetFirstAsync(u => u.Id == request.Id, cancellationToken);
 
-        // No tenant whose ConfigId is 1300000000001 may have its status changed.
-        if (tenant == null || tenant.ConfigId == "1300000000001")
+        // No tenant whose ConfigId is the main one may have its status changed.
+        if (tenant == null || tenant.ConfigId == SqlSugarSetup.MainConfigId)
         {
             throw Oops.Oh(ErrorCode.S0118);
         }
@@ -307,8 +307,8 @@ public class TenantService : ITenantService
     [DisplayName("删除租户")]
     public async Task<bool> DeleteTenantAsync(DeleteRequest request, CancellationToken cancellationToken = default)
     {
-        // The tenant with Id 1300000000001 can never be deleted. UpdateAsync keeps the same rule.
-        if (request.Id.ToString() == "1300000000001")
+        // The tenant of the main ConfigId can never be deleted. UpdateAsync keeps the same rule.
+        if (request.Id.ToString() == SqlSugarSetup.MainConfigId)
         {
             throw Oops.Oh(ErrorCode.T0026);
         }
@@ -359,7 +359,7 @@ public class TenantService : ITenantService
 
     private async Task<bool> UpdateAsync(UpdateTenantRequest request, CancellationToken cancellationToken = default)
     {
-        if (request.Id.ToString() == "1300000000001")
+        if (request.Id.ToString() == SqlSugarSetup.MainConfigId)
         {
             throw Oops.Oh(ErrorCode.T0026);
         }
@@ -569,7 +569,7 @@ public class TenantService : ITenantService
     public async Task CacheTenantAsync(long tenantId = 0, CancellationToken token = default)
     {
         // 在增加或变更租户时，需要更新多数据库连接池及缓存中的租户信息sys_tenant
-        if (tenantId > 0 && tenantId.ToString() != "1300000000001")
+        if (tenantId > 0 && tenantId.ToString() != SqlSugarSetup.MainConfigId)
         {
             _repository.AsTenant().RemoveConnection(tenantId);
         }
@@ -665,10 +665,10 @@ public class TenantService : ITenantService
 
         //下面items为null将报错，所以暂不使用直接缓存null，所以有上面的锁定验证
         long sysTenantId = App.GetConfig<long>("SysTenantId", true);
-        // Only tenants with status 1 that are not deleted become options. Code and Name come from
+        // Only tenants with Normal status that are not deleted become options. Code and Name come from
         // the tenant's organisation.
         items = await _repository.AsQueryable().LeftJoin<Organization>((t, o) => t.OrgId == o.Id)
-             .Where((t, o) => (int)t.Status == 1 && t.IsDeleted == false)
+             .Where((t, o) => t.Status == BaseStatus.Normal && t.IsDeleted == false)
              .WhereIF(sysTenantId > 0, (t, o) => t.Id != sysTenantId)
              .Select((t, o) => new OptionItem()
              {
@@ -794,9 +794,9 @@ public class TenantService : ITenantService
                 }
 
                 var dbOption = App.GetOptions<DbConnectionOptions>();
-                // EnableUnderLine is copied from the configured connection whose ConfigId is
-                // 1300000000001. First throws if no such entry is configured.
-                var mainDbOption = dbOption.ConnectionConfigs.First(u => u.ConfigId.ToString() == "1300000000001");
+                // EnableUnderLine is copied from the configured connection whose ConfigId is the
+                // main one. First throws if no such entry is configured.
+                var mainDbOption = dbOption.ConnectionConfigs.First(u => u.ConfigId.ToString() == SqlSugarSetup.MainConfigId);
                 DbConnectionConfig conf = new()
                 {
                     ConfigId = tenant.Id.ToString(),
