@@ -665,8 +665,8 @@ public class TenantService : ITenantService
 
         //下面items为null将报错，所以暂不使用直接缓存null，所以有上面的锁定验证
         long sysTenantId = App.GetConfig<long>("SysTenantId", true);
-        // Only tenants with Normal status that are not deleted become options. Code and Name come from
-        // the tenant's organisation.
+        // Only tenants with Normal status that are not deleted become options. Code and Name come
+        // from the tenant's organisation.
         items = await _repository.AsQueryable().LeftJoin<Organization>((t, o) => t.OrgId == o.Id)
              .Where((t, o) => t.Status == BaseStatus.Normal && t.IsDeleted == false)
              .WhereIF(sysTenantId > 0, (t, o) => t.Id != sysTenantId)
